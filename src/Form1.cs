@@ -133,10 +133,10 @@ namespace EP411_Updater
         private static volatile int mKSPVer=-1;
         private static volatile int mModelCode = 0;
         /// <summary>
-        /// Holds the packed image, 4 MiB + 512 KiB + 32 KiB = 4,751,360 bytes. Packing grows data
-        /// by 8/7.
+        /// Holds the packed image. Packing grows data by 8/7, so a file of the allowed 4 MiB packs to
+        /// 4,793,491 bytes; the buffer holds 8 bytes for every started group of 7.
         /// </summary>
-        private static byte[] mDecodedData = new byte[4 * 1024 * 1024 + 512 * 1024 + 32 * 1024];
+        private static byte[] mDecodedData = new byte[(4 * 1024 * 1024 + 6) / 7 * 8];
 
         private static readonly byte[] MsgIDReq = { 0xF0, 0x7E, 0x10, 0x06, 0x01, 0xF7 };
         private static readonly byte[] MsgInquily = { 0xF0, 0x7E, 0x10, 0x06, 0x02, 0x41, 0x5A, 0x00, 0x00, 0x60, 0x00, 0x00, 0x00, 0x00, 0xF7 };

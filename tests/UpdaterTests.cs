@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
@@ -18,6 +19,7 @@ namespace KSP100_Updater.Tests
     /// </summary>
     public class UpdaterTests : IDisposable
     {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
         private readonly string romDir = Path.Combine(Path.GetTempPath(), "ksp100-" + Guid.NewGuid());
 
         public UpdaterTests()
@@ -45,6 +47,132 @@ namespace KSP100_Updater.Tests
                 Assert.True(Find(form, "FinishButton").Visible);
             });
             Assert.Equal(Resources.romdata, File.ReadAllBytes(Path.Combine(romDir, "BIN.bin")));
+        }
+
+        [Theory]
+        [InlineData("update", "KSP100_UPDATE")]
+        [InlineData("main", "KSP100_MAIN")]
+        [InlineData("none", "UNKNOWN")]
+        public void InitMidiAndVerCheckTellTheDeviceMode(string mode, string expected)
+        {
+            Environment.SetEnvironmentVariable("KSP100_MODE", mode);
+            OnUiThread(() =>
+            {
+                using (Form1 form = new Form1())
+                {
+                    form.InitMidi();
+                    object id = typeof(Form1).GetMethod("VerCheck", Private).Invoke(form, new object[] { 100 });
+                    form.CloseMidi();
+                    Assert.Equal(expected, id.ToString());
+                }
+            });
+        }
+
+        [Fact]
+        public void CtrlDShowsTheImageTypesAndEachSendsItsTag()
+        {
+            byte[] header = (byte[])typeof(Form1).GetField("MsgHeader", Private).GetValue(null);
+            byte[] saved = (byte[])header.Clone();
+            try
+            {
+                foreach (string type in new[] { "BootButton:BOOT", "UpdButton:PRM" })
+                {
+                    WithForm(form =>
+                    {
+                        Control box = Find(form, "TypeGroupBox");
+                        Assert.False(box.Visible);
+                        typeof(Form).GetMethod("OnKeyDown", Private).Invoke(form, new object[] { new KeyEventArgs(Keys.Control | Keys.D) });
+                        Assert.True(box.Visible);
+                        ((RadioButton)Find(form, type.Split(':')[0])).Checked = true;
+                        Start(form);
+                    });
+                    Assert.Equal(Resources.romdata, File.ReadAllBytes(Path.Combine(romDir, type.Split(':')[1] + ".bin")));
+                }
+            }
+            finally
+            {
+                saved.CopyTo(header, 0);
+            }
+        }
+
+        [Fact]
+        public void FinishClosesTheFormAndBothPorts()
+        {
+            WithForm(form =>
+            {
+                Button finish = (Button)Find(form, "FinishButton");
+                finish.Visible = true;
+                finish.PerformClick();
+                Assert.True(form.IsDisposed);
+                Assert.False(MIDIOut.IsOpen());
+                Assert.Equal(0, MIDIIn.Open((sender, e) => { }));
+                MIDIIn.Close();
+            });
+        }
+
+        [Fact]
+        public void ChinaSimTurnsTheMessagesChinese()
+        {
+            File.WriteAllText("china.sim", "");
+            try
+            {
+                WithForm(form => Assert.Equal("记录..... 结束", Start(form)));
+            }
+            finally
+            {
+                File.Delete("china.sim");
+            }
+        }
+
+        [Fact]
+        public void FileVariantSendsTheChosenFileAndPacksFourMiB()
+        {
+            string file = Path.Combine(romDir, "chosen.bin");
+            byte[] image = new byte[1000];
+            new Random(1).NextBytes(image);
+            File.WriteAllBytes(file, image);
+            SetFlag("IS_FILE_INCLUDED", false);
+            try
+            {
+                WithForm(form =>
+                {
+                    Assert.True(Find(form, "FileSelectButton").Visible);
+                    Find(form, "FileNameLabel").Text = file;
+                    Find(form, "StartButton").Enabled = true;
+                    Assert.Equal("ROM Writing... Done.   Update Completed.", Start(form));
+                    Assert.Equal(image, File.ReadAllBytes(Path.Combine(romDir, "BIN.bin")));
+
+                    File.WriteAllBytes(file, new byte[4194304]);
+                    Assert.Equal(4793491, typeof(Form1).GetMethod("MakeDataPackets", Private).Invoke(form, null));
+                });
+            }
+            finally
+            {
+                SetFlag("IS_FILE_INCLUDED", true);
+            }
+        }
+
+        [Fact]
+        public void ProductionVariantShowsItsTitle()
+        {
+            SetFlag("IS_FOR_PRODUCTION", true);
+            try
+            {
+                WithForm(form =>
+                {
+                    Assert.StartsWith("01-AP-XN (KSP-100) Updater (", form.Text);
+                    Assert.StartsWith("01-AP-XN (KSP-100) Updater for Version ", Find(form, "label1").Text);
+                });
+            }
+            finally
+            {
+                SetFlag("IS_FOR_PRODUCTION", false);
+            }
+        }
+
+        private static void SetFlag(string name, bool value)
+        {
+            typeof(Form1).GetField(name, Private).SetValue(null, value);
         }
 
         private static Control Find(Form form, string name)
