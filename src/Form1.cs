@@ -247,8 +247,9 @@ namespace EP411_Updater
                             {
                                 MessageBox.Show("Error: Cannnot open MIDI device.");
                             }
-                            // An output that fails to open stops the whole scan after the message.
-                            throw new Exception("midiOutOpen(): an error occured");
+                            // An output that fails to open is skipped after the message, so the scan
+                            // goes on to the next one.
+                            continue;
                         }
                         for (int inp = 0; inp < midiiNum; inp++)
                         {
@@ -701,6 +702,7 @@ namespace EP411_Updater
         Color.DarkOrange, //短傾領域の終点色 
         10.0F);
             e.Graphics.FillRectangle(brush, this.ClientRectangle);
+            brush.Dispose();
 
         }
 

@@ -3,8 +3,9 @@
  * It has the winmm MIDI functions that MIDIIn and MIDIOut call, one input and one output port, both named
  * "KSP-100", and a device behind them that answers the protocol that Form1.cs speaks. Replies go into a
  * buffer queued on the open input port, then to its callback, as winmm delivers them.
- * Settings: KSP100_MODE = update (default), main (answers the identity request in normal mode only) or
- * none (no MIDI ports); KSP100_ROM_DIR = where a written image goes (<tag>.bin), else the working directory.
+ * Settings: KSP100_MODE = update (default), main (answers the identity request in normal mode only),
+ * busy (as update, but the output ahead of the device is held by another program and the ports are named
+ * "2- KSP-100", as Windows names a second such device) or none (no MIDI ports); KSP100_ROM_DIR = where a written image goes (<tag>.bin), else the working directory.
  * Build: gcc -shared -fPIC -pthread -o stubs/libwinmm.so stubs/winmm.c
  */
 #include <pthread.h>
@@ -69,12 +70,13 @@ static const char *mode(void)
 }
 
 static UINT num_devs(void) { return strcmp(mode(), "none") ? 1 : 0; }
+static int busy(void) { return !strcmp(mode(), "busy"); }
 
-static UINT get_caps(DWORD_PTR id, void *caps, UINT size)
+static UINT get_caps(DWORD_PTR id, UINT num, void *caps, UINT size)
 {
-    if (id >= num_devs() || size < sizeof(CAPSHEAD)) return MMSYSERR_BADDEVICEID;
+    if (id >= num || size < sizeof(CAPSHEAD)) return MMSYSERR_BADDEVICEID;
     memset(caps, 0, size);
-    strcpy(((CAPSHEAD *)caps)->szPname, "KSP-100");
+    strcpy(((CAPSHEAD *)caps)->szPname, !busy() ? "KSP-100" : id + 1 < num ? "Other MIDI Out" : "2- KSP-100");
     return 0;
 }
 
@@ -164,15 +166,15 @@ static void device_receive(const unsigned char *m, UINT n)
     }
 }
 
-UINT midiOutGetNumDevs(void) { return num_devs(); }
+UINT midiOutGetNumDevs(void) { return num_devs() + busy(); }
 UINT midiInGetNumDevs(void) { return num_devs(); }
-UINT midiOutGetDevCapsA(DWORD_PTR id, void *caps, UINT size) { return get_caps(id, caps, size); }
-UINT midiInGetDevCapsA(DWORD_PTR id, void *caps, UINT size) { return get_caps(id, caps, size); }
+UINT midiOutGetDevCapsA(DWORD_PTR id, void *caps, UINT size) { return get_caps(id, midiOutGetNumDevs(), caps, size); }
+UINT midiInGetDevCapsA(DWORD_PTR id, void *caps, UINT size) { return get_caps(id, num_devs(), caps, size); }
 
 UINT midiOutOpen(void **handle, UINT id, DWORD_PTR callback, DWORD_PTR instance, UINT flags)
 {
-    if (id >= num_devs()) return MMSYSERR_BADDEVICEID;
-    if (out_open) return MMSYSERR_ALLOCATED;
+    if (id >= midiOutGetNumDevs()) return MMSYSERR_BADDEVICEID;
+    if (out_open || id + 1 < midiOutGetNumDevs()) return MMSYSERR_ALLOCATED;
     out_open = 1;
     *handle = &out_port;
     return 0;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text;
@@ -53,13 +54,17 @@ namespace KSP100_Updater.Tests
         [InlineData("update", "KSP100_UPDATE")]
         [InlineData("main", "KSP100_MAIN")]
         [InlineData("none", "UNKNOWN")]
+        [InlineData("busy", "KSP100_UPDATE")]
         public void InitMidiAndVerCheckTellTheDeviceMode(string mode, string expected)
         {
             Environment.SetEnvironmentVariable("KSP100_MODE", mode);
             OnUiThread(() =>
             {
+                // Closes the message that the output held by another program brings up.
+                using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true })
                 using (Form1 form = new Form1())
                 {
+                    closer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().FirstOrDefault(open => !(open is Form1))?.Close();
                     form.InitMidi();
                     object id = typeof(Form1).GetMethod("VerCheck", Private).Invoke(form, new object[] { 100 });
                     form.CloseMidi();
