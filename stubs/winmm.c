@@ -5,7 +5,8 @@
  * buffer queued on the open input port, then to its callback, as winmm delivers them.
  * Settings: KSP100_MODE = update (default), main (answers the identity request in normal mode only),
  * busy (as update, but the output ahead of the device is held by another program and the ports are named
- * "2- KSP-100", as Windows names a second such device) or none (no MIDI ports); KSP100_ROM_DIR = where a written image goes (<tag>.bin), else the working directory.
+ * "2- KSP-100", as Windows names a second such device) or none (no MIDI ports); KSP100_ROM_DIR = where a
+ * written image goes (<tag>.bin), else the working directory.
  * Build: gcc -shared -fPIC -pthread -o stubs/libwinmm.so stubs/winmm.c
  */
 #include <pthread.h>
