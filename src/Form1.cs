@@ -237,8 +237,7 @@ namespace EP411_Updater
                     {
                         desc = MIDIOut.GetDevName(i);
                         MIDIOut.SetDeviceNo(i);
-                        int mRetOut = MIDIOut.Open();
-                        if (mRetOut != 0)
+                        if (MIDIOut.Open() != 0)
                         {
                             if (mCurCulture.Equals("zh-CN")) {
                                 MessageBox.Show("错误: MIDI设备不能使用");
@@ -281,8 +280,7 @@ namespace EP411_Updater
             // Shorter messages cannot carry the reply code read from byte 3.
             if (e.ReceiveData.Length > 3)
             {
-                byte[] dat = e.ReceiveData;
-                PharseSysEx(dat);
+                PharseSysEx(e.ReceiveData);
             }
         }
 
@@ -293,7 +291,7 @@ namespace EP411_Updater
                 // Every message with 7E 10 in bytes 1 and 2 updates the reply code, identity
                 // replies included, so a wait that polls for a change ends on any of them.
                 mRxCmd = (CMD_ID)dat[3];
-                if (dat[3] == 0x06 && dat[4] == 0x02)
+                if ((CMD_ID)dat[3] == CMD_ID.INQUILY && dat[4] == 0x02)
                 {
                     Boolean flag = true;
                     for (int i = 0; i < 5; i++)
