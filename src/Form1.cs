@@ -622,16 +622,16 @@ namespace EP411_Updater
         /// </summary>
         private int MakeDataPackets()
         {
-            byte[] mBinData;
+            byte[] binData;
             if (IS_FILE_INCLUDED)
             {
-                mBinData = Resources.romdata;
+                binData = Resources.romdata;
             }
             else
             {
-                mBinData = File.ReadAllBytes(FileNameLabel.Text);
+                binData = File.ReadAllBytes(FileNameLabel.Text);
             }
-            int Fsize = mBinData.Length;
+            int Fsize = binData.Length;
             int i, idxS = 0, idxD = 0, cnt=0;
             while (idxS < Fsize)
             {
@@ -639,8 +639,8 @@ namespace EP411_Updater
                 mDecodedData[idxD] = 0;
                 for (i = 0; i < cnt; i++)
                 {
-                    mDecodedData[idxD + i + 1] = (byte)(mBinData[idxS + i] & 0x7F);
-                    if ((mBinData[idxS + i] & 0x80) != 0)
+                    mDecodedData[idxD + i + 1] = (byte)(binData[idxS + i] & 0x7F);
+                    if ((binData[idxS + i] & 0x80) != 0)
                     {
                         // Source byte i sets bit 6 - i, so the first byte of a group maps to 0x40.
                         // Bytes 0x81, 0x02 pack to 0x40, 0x01, 0x02.
