@@ -16,7 +16,7 @@ using Xunit;
 namespace KSP100_Updater.Tests
 {
     /// <summary>
-    /// The jobs of the updater, run through Form1 against the stand-in in stubs/ (KSP100_MODE, KSP100_ROM_DIR).
+    /// What the updater does, run through Form1 against the stand-in in stubs/ (KSP100_MODE, KSP100_ROM_DIR).
     /// </summary>
     public class UpdaterTests : IDisposable
     {
